@@ -173,7 +173,7 @@ namespace Slider.Common.Services
                             var dateResult = loadedData.valid_until - date_now;
                             if (dateResult.TotalDays > 0)
                             {
-                                SliderEventLog.Logger.LogEvent("авторизация", true);
+                                SliderEventLog.Logger.LogEvent("авторизация", true, true);
                             }
                         }
                     }

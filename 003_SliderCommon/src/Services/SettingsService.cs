@@ -98,7 +98,7 @@ namespace Slider.Common.Services
 			{
 				var data = ReadFileContent(_userInfoUpdateDateFile);
 				if (data == null) return default_;
-				return DateTime.Parse(data.FromBase64());
+				return DateTime.ParseExact(data.FromBase64(), "dd.MM.yyyy H:mm:ss", CultureInfo.InvariantCulture);
 			}
 			catch (Exception e)
 			{
