@@ -7,6 +7,7 @@ using Microsoft.Office.Core;
 using Newtonsoft.Json;
 using Slider.Common.Models;
 using Slider.Common.Services;
+using Slider.Common.Services.Login;
 using Slider.Common.Utils;
 using SliderEventLog;
 using Xunit;
@@ -53,6 +54,23 @@ namespace Tests
             Assert.Equal(endDate, charts.valid_until);
             Settings.RemoveUserInfo(UserInfoType.Charts);
             Settings.RemoveUserInfo();
+        }
+
+        [Fact]
+        public void KeyActivationIsRefusedByTheLicenceServerStandIn()
+        {
+            Settings.RemoveUserInfo(UserInfoType.Charts);
+            var endDate = Settings.LoadKeyLicenseEndDate();
+            Environment.SetEnvironmentVariable("ACTIVATION_URL", "http://127.0.0.1:18089");
+            using (LicenseServer.Program.Start(18089))
+            {
+                var result = KeyLoginService.Instance.TryLogin("KEY-1234");
+
+                Assert.False(result.Successfully);
+                Assert.Equal("Ключ недействительный", result.Error);
+            }
+            Assert.False(Settings.HasSavedUserInfo(UserInfoType.Charts));
+            Assert.Equal(endDate, Settings.LoadKeyLicenseEndDate());
         }
     }
 

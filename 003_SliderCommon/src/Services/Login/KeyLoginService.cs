@@ -13,7 +13,8 @@ namespace Slider.Common.Services.Login
 	{
 		public OperationResult<MinimalUserData> TryLogin(string key)
 		{
-			string url = "https://activation.example";
+			// The setting ACTIVATION_URL points activation at another licence server.
+			string url = Environment.GetEnvironmentVariable("ACTIVATION_URL") ?? "https://activation.example";
 			var headers = new WebHeaderCollection()
 			{
 				{ "KEYS-AI", key }
