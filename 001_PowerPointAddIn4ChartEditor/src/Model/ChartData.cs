@@ -19,5 +19,6 @@ namespace PowerPointAddIn4.ChartEditor.Model
     {
         [JsonProperty("id")] public string Id { get; set; }
         [JsonProperty("chartType")] public string ChartType { get; set; }
+        [JsonProperty("shapeName")] public string ShapeName { get; set; }
     }
 }

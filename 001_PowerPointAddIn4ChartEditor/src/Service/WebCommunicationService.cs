@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Threading;
+using System.Threading;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using PowerPointAddIn4.ChartEditor.Model;
@@ -18,7 +18,7 @@ namespace PowerPointAddIn4.ChartEditor.Service
         
         private bool _isEditorLoaded;
         private CoreWebView2 _webView;
-        private Dispatcher _dispatcher;
+        private SynchronizationContext _context;
         private readonly Queue<BrowserMessage> _messagesQueue = new Queue<BrowserMessage>();
         private readonly Dictionary<string, EditorActionCallback> _callbacks = new Dictionary<string, EditorActionCallback>();
         
@@ -29,9 +29,9 @@ namespace PowerPointAddIn4.ChartEditor.Service
         
         public WebCommunicationService()
         {
-            // Captures the constructing thread's dispatcher. All posts to the WebView are
-            // marshalled there, so construct this on the UI thread.
-            _dispatcher = Dispatcher.CurrentDispatcher;
+            // Captures the constructing thread's synchronization context. All posts to the WebView
+            // are marshalled there, so construct this on the UI thread.
+            _context = SynchronizationContext.Current ?? new SynchronizationContext();
         }
         
         public void SetWebView(CoreWebView2 webview)
@@ -126,12 +126,12 @@ namespace PowerPointAddIn4.ChartEditor.Service
         
         private void Internal_SendToBrowser(BrowserMessage message)
         {
-            // Invoke blocks the caller until the post has run on the dispatcher thread.
-            this._dispatcher.Invoke(() =>
+            // Send blocks the caller until the post has run on the UI thread.
+            this._context.Send(_ =>
             {
                 LastActionTime = DateTime.Now;
                 _webView.PostWebMessageAsJson(JsonConvert.SerializeObject(message));
-            });
+            }, null);
         }
     }
 }

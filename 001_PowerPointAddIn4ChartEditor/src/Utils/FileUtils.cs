@@ -27,7 +27,7 @@ namespace PowerPointAddIn4.ChartEditor.Utils
 
         public static string GetRawUserInfo()
         {
-            return SettingsService.Instance.LoadUserInfo(UserInfoType.Excel) ?? "{}";
+            return SettingsService.Instance.LoadUserInfo(UserInfoType.Charts) ?? "{}";
         }
         
         public static void EnsureWebSideAvailable()
@@ -94,9 +94,8 @@ namespace PowerPointAddIn4.ChartEditor.Utils
         
         private static string GetExecutingPath()
         {
-            // CodeBase is a file URI. After GetDirectoryName, Substring(6) drops the leading
-            // "file:\" prefix.
-            return Path.GetDirectoryName(Assembly.GetAssembly(typeof(FileUtils)).CodeBase).Substring(6);
+            // CodeBase is a file URI; its local path is the assembly's path on every system.
+            return Path.GetDirectoryName(new System.Uri(Assembly.GetAssembly(typeof(FileUtils)).CodeBase).LocalPath);
         }
         
         private static string GetPossibleMSIInstallPath()
