@@ -71,6 +71,24 @@ namespace Tests
             return webView.CoreWebView2;
         }
 
+        /// <summary>The browser of the interactive editor window once it is open.</summary>
+        public static CoreWebView2 OpenEditorPage()
+        {
+            WaitUntil(() => Application.OpenForms.OfType<ChartEditorForm>().Any(f => !f.IsHidden && f.Visible));
+            var webView = Invoke(() => Application.OpenForms.OfType<ChartEditorForm>().First(f => !f.IsHidden).Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().Single());
+            WaitUntil(() => webView.CoreWebView2 != null);
+            return webView.CoreWebView2;
+        }
+
+        /// <summary>Answers the message box that is open, as a click on one of its buttons.</summary>
+        public static void AnswerMessageBox(DialogResult answer)
+        {
+            Func<Form> box = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+            WaitUntil(() => box() != null);
+            Invoke(() => box().DialogResult = answer);
+            WaitUntil(() => box() == null);
+        }
+
         public static JObject[] Posted(CoreWebView2 page) => Invoke(() => page.PostedMessages.Select(JObject.Parse).ToArray());
 
         public static string Send(CoreWebView2 page, string type, string data, string id = null)

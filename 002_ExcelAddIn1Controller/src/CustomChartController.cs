@@ -12,6 +12,7 @@ using ExcelAddIn1.Model;
 using ExcelAddIn1.Service;
 using ExcelAddIn1.Service.Factory;
 using PowerPointAddIn4.ChartEditor.Excel;
+using PowerPointAddIn4.ChartEditor.Model;
 
 namespace ExcelAddIn1.Controller
 {

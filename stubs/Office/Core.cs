@@ -10,6 +10,12 @@ namespace Microsoft.Office.Core
         msoThemeAccent3, msoThemeAccent4, msoThemeAccent5, msoThemeAccent6, msoThemeHyperlink, msoThemeFollowedHyperlink
     }
 
+    public enum MsoTriState
+    {
+        msoTrue = -1,
+        msoFalse = 0
+    }
+
     public class ThemeColor
     {
         public int RGB { get; set; }

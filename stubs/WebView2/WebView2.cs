@@ -124,16 +124,14 @@ namespace Microsoft.Web.WebView2.WinForms
     public class WebView2 : Control, ISupportInitialize
     {
         private readonly TextBox _log = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill, WordWrap = false };
-        private readonly TextBox _input = new TextBox { Dock = DockStyle.Fill };
-        private readonly Button _send = new Button { Text = "Send as page", Dock = DockStyle.Right, Width = 120 };
+        private readonly TextBox _input = new TextBox { Dock = DockStyle.Top };
+        private readonly Button _send = new Button { Text = "Send as page", Dock = DockStyle.Top, Height = 28 };
 
         public WebView2()
         {
-            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 26 };
-            bottom.Controls.Add(_input);
-            bottom.Controls.Add(_send);
             Controls.Add(_log);
-            Controls.Add(bottom);
+            Controls.Add(_send);
+            Controls.Add(_input);
             _send.Click += (s, e) => CoreWebView2?.PostFromPage(_input.Text);
         }
 
