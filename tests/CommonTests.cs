@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("settings")]
+    [Collection("ui")]
     public class SettingsServiceTests
     {
         private static readonly SettingsService Settings = SettingsService.Instance;

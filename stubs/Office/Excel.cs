@@ -55,7 +55,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public Application Application { get; }
         public string FullName { get; }
-        public string Name => Path.GetFileName(FullName);
         public bool Saved { get; set; } = true;
         public List<Worksheet> Worksheets { get; } = new List<Worksheet>();
         public Worksheet ActiveSheet => Worksheets[0];
@@ -215,7 +214,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Worksheet Parent { get; }
-        public bool Deleted { get; private set; }
+        private bool Deleted { get; set; }
         public float Left { get; set; }
         public float Top { get; set; }
         public float Width { get; set; }

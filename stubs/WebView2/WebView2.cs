@@ -24,16 +24,11 @@ namespace Microsoft.Web.WebView2.Core
     {
         public CoreWebView2EnvironmentOptions(string additionalBrowserArguments = null)
         {
-            AdditionalBrowserArguments = additionalBrowserArguments;
         }
-
-        public string AdditionalBrowserArguments { get; set; }
     }
 
     public class CoreWebView2Environment
     {
-        public string UserDataFolder { get; private set; }
-
         public static void SetLoaderDllFolderPath(string folderPath)
         {
         }
@@ -42,7 +37,7 @@ namespace Microsoft.Web.WebView2.Core
 
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder, string userDataFolder, CoreWebView2EnvironmentOptions options)
         {
-            return Task.FromResult(new CoreWebView2Environment { UserDataFolder = userDataFolder });
+            return Task.FromResult(new CoreWebView2Environment());
         }
     }
 

@@ -15,12 +15,11 @@ namespace ExcelAddIn1.Service
 
         public void SaveChartLinks(DataLinkWithId[] links)
         {
-            _links = links ?? Array.Empty<DataLinkWithId>();
+            _links = links;
         }
 
         public void HandleLinksChange(DataLinkWithId[] links)
         {
-            links ??= Array.Empty<DataLinkWithId>();
             var powerPoint = Globals.ThisAddIn.PowerPointApplication;
             var service = powerPoint == null ? null : AddinUtils.GetAddinAutomationService(powerPoint.COMAddIns, AddinUtils.AddinType.PowerPoint);
             if (service != null)
