@@ -49,10 +49,11 @@ namespace Tests
             return shape;
         }
 
-        private void Click(string name) => Ui.Post(_addIn.Ribbons.SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => g.Items).First(x => x.Name == name).PerformClick);
+        private Microsoft.Office.Tools.Ribbon.RibbonControl[] RibbonItems => _addIn.Ribbons.SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => g.Items).ToArray();
 
-        private void SetCopyToPowerPoint() => _addIn.Ribbons.SelectMany(r => r.Tabs).SelectMany(t => t.Groups).SelectMany(g => g.Items)
-            .OfType<Microsoft.Office.Tools.Ribbon.RibbonCheckBox>().Single().Checked = true;
+        private void Click(string name) => Ui.Post(RibbonItems.First(x => x.Name == name).PerformClick);
+
+        private void SetCopyToPowerPoint() => RibbonItems.OfType<Microsoft.Office.Tools.Ribbon.RibbonCheckBox>().Single().Checked = true;
 
         private static void Paste(Microsoft.Web.WebView2.Core.CoreWebView2 page, string shapeName, string data, float width = 200, string align = null, bool isMain = true) =>
             Ui.Send(page, "paste", new JObject { ["shapeName"] = shapeName, ["data"] = data, ["width"] = width, ["height"] = 100, ["align"] = align, ["isMainChart"] = isMain }.ToString());

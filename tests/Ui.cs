@@ -64,9 +64,11 @@ namespace Tests
             (ChartEditorForm)typeof(ChartEditorControllerBase).GetField("_view", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
 
         /// <summary>The editor's browser, once the (asynchronous) web view exists.</summary>
-        public static CoreWebView2 Page(ChartEditorControllerBase editor)
+        public static CoreWebView2 Page(ChartEditorControllerBase editor) => Page(View(editor));
+
+        private static CoreWebView2 Page(ChartEditorForm view)
         {
-            var webView = View(editor).Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().Single();
+            var webView = Invoke(() => view.Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().Single());
             WaitUntil(() => webView.CoreWebView2 != null);
             return webView.CoreWebView2;
         }
@@ -75,9 +77,7 @@ namespace Tests
         public static CoreWebView2 OpenEditorPage()
         {
             WaitUntil(() => Application.OpenForms.OfType<ChartEditorForm>().Any(f => !f.IsHidden && f.Visible));
-            var webView = Invoke(() => Application.OpenForms.OfType<ChartEditorForm>().First(f => !f.IsHidden).Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().Single());
-            WaitUntil(() => webView.CoreWebView2 != null);
-            return webView.CoreWebView2;
+            return Page(Invoke(() => Application.OpenForms.OfType<ChartEditorForm>().First(f => !f.IsHidden)));
         }
 
         /// <summary>Answers the message box that is open, as a click on one of its buttons.</summary>
