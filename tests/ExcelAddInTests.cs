@@ -116,7 +116,17 @@ namespace Tests
             Assert.Equal(Chart("d1"), dependent.AlternativeText);
             Assert.Equal((350f, 50f), (dependent.Left, dependent.Top));
             Assert.Equal(new[] { $"updated m1 {_workbook.FullName} Sheet1!A1:B3" }, _addIn.PowerPointApplication.AddIn.Calls);
+            CloseEditor(page);
 
+            Click("newChart_btn");
+            page = Ui.OpenEditorPage();
+            Paste(page, null, Chart("n1"));
+            Assert.Equal(new[] { $"updated m1 {_workbook.FullName} Sheet1!A1:B3", $"updated n1 {_workbook.FullName} Sheet1!A1:B2" }, _addIn.PowerPointApplication.AddIn.Calls);
+            CloseEditor(page);
+
+            main.Select();
+            Click("editChart_btn");
+            page = Ui.OpenEditorPage();
             Paste(page, main.Name, "{\"id\":\"m1\",\"chartType\":\"bar\"}");
             Assert.Equal($"deleted m1 {_workbook.FullName}", _addIn.PowerPointApplication.AddIn.Calls.Last());
             CloseEditor(page);

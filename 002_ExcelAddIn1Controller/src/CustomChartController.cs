@@ -177,6 +177,7 @@ namespace ExcelAddIn1.Controller
                 else
                 {
                     shapeInfo = CustomChartUtils.GetDefaultShapeInfo(_application.ActiveWorkbook.Workbook);
+                    LinksService?.ClearLinks();
                 }
                 // For a new chart, serializedData stays empty and the editor starts from the
                 // default shape info of the active workbook.
