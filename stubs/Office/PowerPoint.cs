@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Office.Interop.PowerPoint: an application whose COM add-ins list holds the
 // PowerPoint add-in's automation object, which records what it is told. Made visible, it shows a small
-// window with the stand-in clipboard and those records.
+// window with the stand-in clipboard and those records, and adds each new record to it.
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
@@ -31,6 +31,7 @@ namespace Microsoft.Office.Interop.PowerPoint
                 var list = new ListBox { Dock = DockStyle.Fill };
                 list.Items.Add("Clipboard: " + (Excel.Clipboard.Content is Excel.Shape shape ? shape.AlternativeText : "empty"));
                 list.Items.AddRange(AddIn.Calls.ToArray());
+                AddIn.Window = list;
                 _window.Controls.Clear();
                 _window.Controls.Add(list);
                 _window.Show();
@@ -43,10 +44,18 @@ namespace Microsoft.Office.Interop.PowerPoint
     /// <summary>Records each call as the PowerPoint add-in would receive it.</summary>
     public class PowerPointAddInAutomation
     {
+        internal ListBox Window;
+
         public List<string> Calls { get; } = new List<string>();
 
-        public void NotifyExcelLinkUpdated(string id, string file, string sheet, string range) => Calls.Add($"updated {id} {file} {sheet}!{range}");
+        public void NotifyExcelLinkUpdated(string id, string file, string sheet, string range) => Record($"updated {id} {file} {sheet}!{range}");
 
-        public void NotifyExcelLinkDeleted(string id, string file) => Calls.Add($"deleted {id} {file}");
+        public void NotifyExcelLinkDeleted(string id, string file) => Record($"deleted {id} {file}");
+
+        private void Record(string call)
+        {
+            Calls.Add(call);
+            Window?.Items.Add(call);
+        }
     }
 }
