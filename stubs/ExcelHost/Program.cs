@@ -26,6 +26,9 @@ namespace ExcelHost
         {
             Width = 1100;
             Height = 650;
+            // Centred, so that a background editor a window manager pulls partly on screen from
+            // -2000,-2000 leaves the ribbon's buttons free.
+            StartPosition = FormStartPosition.CenterScreen;
             var workbook = _excel.AddWorkbook(workbookPath);
             var sheet = workbook.ActiveSheet;
             object[,] sample = { { "Month", "Sales" }, { "Jan", 10.0 }, { "Feb", 20.0 }, { "Mar", 15.0 }, { "Apr", 30.0 } };
@@ -125,14 +128,15 @@ namespace ExcelHost
         private class ChartItem
         {
             public readonly Excel.Shape Shape;
+            private readonly string _text;
 
             public ChartItem(Excel.Shape shape)
             {
                 Shape = shape;
+                _text = $"{shape.Name} ({shape.Left:0},{shape.Top:0} {shape.Width:0}x{shape.Height:0}) {shape.AlternativeText}";
             }
 
-            public override string ToString() =>
-                $"{Shape.Name} ({Shape.Left:0},{Shape.Top:0} {Shape.Width:0}x{Shape.Height:0}) {Shape.AlternativeText}";
+            public override string ToString() => _text;
         }
     }
 }
