@@ -27,7 +27,8 @@ namespace Microsoft.Office.Interop.PowerPoint
             set
             {
                 if (value != MsoTriState.msoTrue) return;
-                _window ??= new Form { Text = "PowerPoint (stand-in)", Width = 500, Height = 300 };
+                // A window the user closed is disposed; the next call makes a new one.
+                if (_window == null || _window.IsDisposed) _window = new Form { Text = "PowerPoint (stand-in)", Width = 500, Height = 300 };
                 var list = new ListBox { Dock = DockStyle.Fill };
                 list.Items.Add("Clipboard: " + (Excel.Clipboard.Content is Excel.Shape shape ? shape.AlternativeText : "empty"));
                 list.Items.AddRange(AddIn.Calls.ToArray());
