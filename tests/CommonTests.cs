@@ -88,6 +88,7 @@ namespace Tests
 
             var password = Encryption.Cryptograph.Instance.Encrypt("secret", "a@b.c");
             Assert.Equal("secret", Encryption.Cryptograph.Instance.Encrypt(password, "a@b.c"));
+            Assert.Equal("пароль", Encryption.Cryptograph.Instance.Encrypt(Encryption.Cryptograph.Instance.Encrypt("пароль", "a@b.c"), "a@b.c"));
             var hidden = Encryption.Cryptograph.Instance.Decrypt("id/04 March 2027", 15459);
             Assert.Equal("id/04 March 2027", Encryption.Cryptograph.Instance.Decrypt(hidden, 15459));
         }
@@ -98,8 +99,10 @@ namespace Tests
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             var watched = Path.Combine(dir, "data.xlsx");
             var other = Path.Combine(dir, "other.xlsx");
+            var dropped = Path.Combine(dir, "dropped.xlsx");
             File.WriteAllText(watched, "1");
             File.WriteAllText(other, "1");
+            File.WriteAllText(dropped, "1");
             using var watcher = new MassFileWatcher<string>();
             var reports = new System.Collections.Concurrent.ConcurrentQueue<string[]>();
             watcher.Changed += owners => reports.Enqueue(owners.OrderBy(x => x).ToArray());
@@ -107,12 +110,15 @@ namespace Tests
             watcher.Track("chart2", watched);
             watcher.Track("chart3", other);
             watcher.Track("missing", Path.Combine(dir, "none.xlsx"));
+            watcher.Track("chart4", dropped);
 
             File.AppendAllText(watched, "2");
+            File.AppendAllText(dropped, "2");
             Thread.Sleep(500);
             File.AppendAllText(watched, "3");
             Thread.Sleep(3000);
             Assert.Empty(reports);
+            watcher.Untrack("chart4", dropped);
             Thread.Sleep(4000);
 
             Assert.Single(reports);
@@ -141,11 +147,15 @@ namespace Tests
         [Fact]
         public void OfficeUtilsReadsThemeColours()
         {
-            var colors = OfficeUtils.GetColorsFromColorScheme(new ThemeColorScheme(0x010203, 0xFFFFFE, 0x7F3F1F, 0xEEEEEE, 0x1020F0));
-            Assert.Equal(5, colors.Count);
+            var colors = OfficeUtils.GetColorsFromColorScheme(new ThemeColorScheme(0x010203, 0xFFFFFE, 0x7F3F1F, 0xEEEEEE, 0x1020F0, 1, 2, 3, 4, 5, 0xC05000, 0x7F1080));
+            Assert.Equal(12, colors.Count);
             Assert.Equal("#030201", colors["dk1"]);
+            Assert.Equal("#FEFFFF", colors["lt1"]);
             Assert.Equal("#1F3F7F", colors["dk2"]);
+            Assert.Equal("#EEEEEE", colors["lt2"]);
             Assert.Equal("#F02010", colors["accent1"]);
+            Assert.Equal("#0050C0", colors["hlink"]);
+            Assert.Equal("#80107F", colors["folHlink"]);
         }
 
         [Fact]
@@ -160,6 +170,27 @@ namespace Tests
             };
             Assert.Same(powerPoint, AddinUtils.GetAddinAutomationService(addins, AddinUtils.AddinType.PowerPoint));
             Assert.Null(AddinUtils.GetAddinAutomationService(new COMAddIns(), AddinUtils.AddinType.Excel));
+        }
+
+        [Fact]
+        public void LocalLoginKnowsOnlyTheAccountsOfTheSetting()
+        {
+            Assert.False(Slider.Common.AppSettings.Settings.Instance.Login_local("1", "1"));
+            Environment.SetEnvironmentVariable("LOCAL_AUTH_DATA", "{\"anna\":\"pw\"}");
+            Assert.True(Slider.Common.AppSettings.Settings.Instance.Login_local("anna", "pw"));
+            Assert.False(Slider.Common.AppSettings.Settings.Instance.Login_local("anna", "1"));
+            Environment.SetEnvironmentVariable("LOCAL_AUTH_DATA", null);
+        }
+
+        [Fact]
+        public void ListenOnceRunsTheCallbackOnTheFirstCallOnly()
+        {
+            Action changed = null;
+            var calls = 0;
+            Slider.Common.Extensions.ActionExtensions.ListenOnce(ref changed, () => calls++);
+            changed();
+            changed();
+            Assert.Equal(1, calls);
         }
 
         [Fact]

@@ -43,13 +43,11 @@ namespace Slider.Common
                 Temporary_flaticonapikey =
                     "YOUR_FLATICON_API_KEY";
 
-            private readonly System.Collections.Generic.Dictionary<string, string> LocalAuthData =
-                new System.Collections.Generic.Dictionary<string, string>
-                {
-                    {
-                        "1", "1"
-                    }
-                }; // login pasword
+            // Login -> password of local authentication, a JSON object in the setting
+            // LOCAL_AUTH_DATA; none is built in.
+            private System.Collections.Generic.Dictionary<string, string> LocalAuthData =>
+                JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(
+                    System.Environment.GetEnvironmentVariable("LOCAL_AUTH_DATA") ?? "{}");
 
             private Settings()
             {

@@ -57,9 +57,9 @@ namespace Slider.Common.Services
                 return result;
             }
 
-            private static byte Ord(char ch)
+            private static int Ord(char ch)
             {
-                return (byte)ch;
+                return ch;
             }
 
             private static string EncodeDecrypt(string str, ushort secretKey)

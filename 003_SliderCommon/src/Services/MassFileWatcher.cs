@@ -95,7 +95,7 @@ namespace Slider.Common.Services
 				_files.TryAdd(name, new HashSet<TParent> { parent });
 				return;
 			}
-			_files[name].Add(parent);
+			lock (_lock) _files[name].Add(parent);
 		}
 
 		public void Untrack(TParent parent, string path)
@@ -103,7 +103,7 @@ namespace Slider.Common.Services
 			var name = Path.GetFileName(path);
 			if (_files.TryGetValue(name, out var set) && set.Count > 1)
 			{
-				_files[name].Remove(parent);
+				lock (_lock) _files[name].Remove(parent);
 				return;
 			}
 			_files.TryRemove(name, out var _);
@@ -133,7 +133,9 @@ namespace Slider.Common.Services
 			{
 				foreach (var name in _changed)
 				{
-					foreach (var parent in _files[name])
+					// A file untracked since its change has no owners left to report.
+					if (!_files.TryGetValue(name, out var parents)) continue;
+					foreach (var parent in parents)
 					{
 						array.Add(parent);
 					}

@@ -9,7 +9,8 @@ namespace Slider.Common.Utils
     {
         public static Dictionary<string, string> GetColorsFromColorScheme(ThemeColorScheme colorScheme)
         {
-            string[] colorNames = { "dk1", "tx1", "dk2", "tx2", "accent1", "accent2", "accent3", "accent4", "accent5", "accent6", "lt2", "lt1" };
+            // In the order of MsoThemeColorSchemeIndex: Dark1, Light1, Dark2, Light2, Accent1-6, Hyperlink, FollowedHyperlink.
+            string[] colorNames = { "dk1", "lt1", "dk2", "lt2", "accent1", "accent2", "accent3", "accent4", "accent5", "accent6", "hlink", "folHlink" };
             var result = new Dictionary<string, string>();
             foreach (var i in Enumerable.Range(1, colorScheme.Count))
             {
