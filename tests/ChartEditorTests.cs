@@ -25,7 +25,7 @@ namespace Tests
     {
         public object[][] Cells = { new object[] { "a", 1.0 }, new object[] { "b", 2.0 } };
         public SpreadsheetDataLink GetSelection() => new SpreadsheetDataLink { Sheet = "Sheet1", Range = "A1:B2" };
-        public CellObject[][] GetData(SpreadsheetDataLink link) =>
+        public CellObject[][] GetData(SpreadsheetDataLink link) => link.Sheet != "Sheet1" ? throw new InvalidOperationException("No sheet " + link.Sheet) :
             Cells.Select(row => row.Select(v => new CellObject { Value = v, Type = v is string ? ExcelDataType.String : ExcelDataType.Number }).ToArray()).ToArray();
     }
 
@@ -95,13 +95,15 @@ namespace Tests
             Ui.Send(page, "delete", "{\"id\":\"c2\",\"chartType\":\"pie\",\"shapeName\":\"Chart 2\"}");
             Ui.Send(page, "requestSheetSelection", "", "sel-1");
             Ui.Send(page, "requestSheetData", "{\"sheet\":\"Sheet1\",\"range\":\"A1:B2\"}", "data-1");
+            Ui.Send(page, "requestSheetData", "{\"sheet\":\"Missing\",\"range\":\"A1\"}", "data-2");
 
             Assert.Equal(120.5f, shapes.Upserted.Single().Width);
             Assert.Equal("left", shapes.Upserted.Single().Align);
             Assert.Equal("Chart 2", shapes.Deleted.Single().ShapeName);
             var replies = Ui.Posted(page).Skip(5).ToArray();
-            Assert.Equal(new[] { "sheetSelection", "sheetData" }, replies.Select(m => (string)m["type"]));
-            Assert.Equal(new[] { "sel-1", "data-1" }, replies.Select(m => (string)m["id"]));
+            Assert.Equal(new[] { "sheetSelection", "sheetData", "error" }, replies.Select(m => (string)m["type"]));
+            Assert.Equal(new[] { "sel-1", "data-1", "data-2" }, replies.Select(m => (string)m["id"]));
+            Assert.Equal("No sheet Missing", (string)replies[2]["data"]);
             Assert.Equal("{\"sheet\":\"Sheet1\",\"range\":\"A1:B2\"}", (string)replies[0]["data"]);
             Assert.Equal("[[{\"v\":\"a\",\"t\":3},{\"v\":1.0,\"t\":1}],[{\"v\":\"b\",\"t\":3},{\"v\":2.0,\"t\":1}]]", (string)replies[1]["data"]);
 
@@ -145,7 +147,9 @@ namespace Tests
             adapter.Cells[1][1] = 5.0;
             editor.CheckLinkChange(updated.Data, statuses.Add);
             Ui.WaitUntil(() => statuses.Count == 2);
-            Assert.Equal(new[] { "no_changes", "changed" }, statuses);
+            editor.CheckLinkChange(LinkedChart.Replace("Sheet1", "Missing"), statuses.Add);
+            Ui.WaitUntil(() => statuses.Count == 3);
+            Assert.Equal(new[] { "no_changes", "changed", "unknown" }, statuses);
 
             var page = Ui.Page(editor);
             ChartEditorControllerFabric.DisposeBackgroundEditor(workbook);
@@ -245,6 +249,21 @@ namespace Tests
             FileUtils.EnsureWebSideAvailable();
             Assert.True(File.Exists(Path.Combine(runtimes, "win-x64", "native", "kept.txt")));
             Assert.True(File.Exists(FileUtils.GetAbsolutePath("ChartEditorWeb/index.html")));
+
+            // An uninstall entry of the add-in without its folder leaves the editor files beside the assembly.
+            const string uninstall = "Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{51C770E5-567F-418A-866E-4068819B3633}";
+            Func<int> failures = () => new System.Diagnostics.EventLog("Application").Entries.Cast<System.Diagnostics.EventLogEntry>().Count(e => e.Message.Contains("Не удалось скопировать файлы редактора"));
+            var failed = failures();
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(uninstall).Dispose();
+            try
+            {
+                FileUtils.EnsureWebSideAvailable();
+                Assert.Equal(failed, failures());
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(uninstall);
+            }
         }
 
         [Fact]

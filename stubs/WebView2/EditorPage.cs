@@ -1,6 +1,6 @@
 // Stand-in for the web chart editor page: the part of the page that answers the host by itself,
 // following the editor protocol. It gets linked ranges with requestSheetData and keeps a link's cell
-// values under "values" of the link object.
+// values under "values" of the link object; a range the host answers with "error" has no cells (null).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +28,7 @@ namespace Microsoft.Web.WebView2.Core
             if (id != null && _requests.TryGetValue(id, out var answer))
             {
                 _requests.Remove(id);
-                answer(data);
+                answer(type == "error" ? null : data);
                 return;
             }
 

@@ -26,9 +26,18 @@ namespace PowerPointAddIn4.ChartEditor.Controllers
         {
             if (message.Type == "requestSheetData")
             {
-                SpreadsheetDataLink link = JsonConvert.DeserializeObject<SpreadsheetDataLink>(message.Data);
-                // Without an adapter, the reply data is the JSON literal "null".
-                SendMessageToBrowser("sheetData", JsonConvert.SerializeObject(_excelAdapter?.GetData(link)), message.Id);
+                try
+                {
+                    SpreadsheetDataLink link = JsonConvert.DeserializeObject<SpreadsheetDataLink>(message.Data);
+                    // Without an adapter, the reply data is the JSON literal "null".
+                    SendMessageToBrowser("sheetData", JsonConvert.SerializeObject(_excelAdapter?.GetData(link)), message.Id);
+                }
+                catch (Exception ex)
+                {
+                    // A sheet that cannot be read is answered with type "error" under the request id.
+                    SliderEventLog.Logger.LogError(ex, "msg type: " + message.Type);
+                    SendMessageToBrowser("error", ex.Message, message.Id);
+                }
             }
             else
             {

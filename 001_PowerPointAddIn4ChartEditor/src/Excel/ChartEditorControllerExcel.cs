@@ -32,8 +32,8 @@ namespace PowerPointAddIn4.ChartEditor.Excel
                         SendMessageToBrowser("sheetSelection", JsonConvert.SerializeObject(_excelAdapter.GetSelection()), message.Id);
                         break;
                     case "requestSheetData":
-                        // A failure in parsing or reading the sheet is caught below. It is only
-                        // logged, and the editor gets no reply for that request.
+                        // A failure in parsing or reading the sheet is caught below, logged and
+                        // answered with type "error" under the request id.
                         SpreadsheetDataLink link = JsonConvert.DeserializeObject<SpreadsheetDataLink>(message.Data);
                         SendMessageToBrowser("sheetData", JsonConvert.SerializeObject(_excelAdapter.GetData(link)), message.Id);
                         break;
@@ -45,6 +45,7 @@ namespace PowerPointAddIn4.ChartEditor.Excel
             catch (Exception ex)
             {
                 SliderEventLog.Logger.LogError(ex, "msg type: " + message.Type);
+                if (message.Id != null) SendMessageToBrowser("error", ex.Message, message.Id);
             }
         }
     }

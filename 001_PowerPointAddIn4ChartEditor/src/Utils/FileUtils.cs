@@ -60,9 +60,19 @@ namespace PowerPointAddIn4.ChartEditor.Utils
         {
             // The presence of the "runtimes" folder alone decides; its contents are not checked.
             // This also keeps ExtractToDirectory from failing on files that already exist.
-            if (Directory.Exists(Path.Combine(dest, "runtimes")))
+            var runtimes = Path.Combine(dest, "runtimes");
+            if (Directory.Exists(runtimes))
                 return;
-            UnpackZipResource(dest, Resources.WebView2Runtimes);
+            try
+            {
+                UnpackZipResource(dest, Resources.WebView2Runtimes);
+            }
+            catch
+            {
+                // A partly unpacked folder would pass the check above at the next start.
+                if (Directory.Exists(runtimes)) Directory.Delete(runtimes, true);
+                throw;
+            }
         }
         
         private static string GetInstallPath()
@@ -71,16 +81,16 @@ namespace PowerPointAddIn4.ChartEditor.Utils
             var msiFolder = GetPossibleMSIInstallPath();
             if (msiFolder != null && Directory.Exists(msiFolder)) return msiFolder;
             
-            var softwareKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software");
+            using var softwareKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software");
             // The WOW6432Node view is tried first, then the native one.
-            var subKey = softwareKey.OpenSubKey("WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall") ?? softwareKey.OpenSubKey("Microsoft\\Windows\\CurrentVersion\\Uninstall");
+            using var subKey = softwareKey.OpenSubKey("WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall") ?? softwareKey.OpenSubKey("Microsoft\\Windows\\CurrentVersion\\Uninstall");
             var rootFolder = "";
             if (subKey != null)
             {
-                var addInKey = subKey.OpenSubKey("{51C770E5-567F-418A-866E-4068819B3633}_is1") ?? subKey.OpenSubKey("{51C770E5-567F-418A-866E-4068819B3633}");
+                using var addInKey = subKey.OpenSubKey("{51C770E5-567F-418A-866E-4068819B3633}_is1") ?? subKey.OpenSubKey("{51C770E5-567F-418A-866E-4068819B3633}");
                 if (addInKey != null)
                 {
-                    rootFolder = addInKey.GetValue("InstallLocation").ToString();
+                    rootFolder = addInKey.GetValue("InstallLocation")?.ToString();
                     if (rootFolder != null) rootFolder = Path.Combine(rootFolder, "Source");
                 }
             }
@@ -114,9 +124,15 @@ namespace PowerPointAddIn4.ChartEditor.Utils
             // first.
             var tempPath = Path.GetTempFileName();
             File.WriteAllBytes(tempPath, data);
-            Directory.CreateDirectory(output);
-            ZipFile.ExtractToDirectory(tempPath, output);
-            File.Delete(tempPath);
+            try
+            {
+                Directory.CreateDirectory(output);
+                ZipFile.ExtractToDirectory(tempPath, output);
+            }
+            finally
+            {
+                File.Delete(tempPath);
+            }
         }
     }
 }
