@@ -195,8 +195,15 @@ namespace Tests
             shape.Select();
             Click("updateChart_btn");
             Ui.WaitUntil(() => shape.AlternativeText.Contains("values"));
+            Ui.Invoke(_addIn.OpenPowerPoint);
             Click("editChart_btn");
-            Ui.OpenEditorPage();
+            var page = Ui.OpenEditorPage();
+
+            // Another workbook's close leaves this one's editor open and its chart's links kept.
+            Ui.Invoke(() => _excel.AddWorkbook(Path.Combine(Path.GetDirectoryName(_workbook.FullName), "Book2.xlsx")).Close());
+            Paste(page, shape.Name, Chart("w1", "B1:B2", "[[1.0],[2.0]]"));
+            Assert.Equal(Chart("w1", "B1:B2", "[[1.0],[2.0]]"), shape.AlternativeText);
+            Assert.Empty(_addIn.PowerPointApplication.AddIn.Calls);
 
             Ui.Invoke(_workbook.Close);
             Ui.WaitUntil(() => !Application.OpenForms.OfType<ChartEditorForm>().Any());

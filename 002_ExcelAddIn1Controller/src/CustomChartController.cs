@@ -21,7 +21,7 @@ namespace ExcelAddIn1.Controller
         public event Action<ChartShape> ChartUpdated;
         public ExcelAdapter ExcelAdapter = new ExcelAdapter();
         public ChartLinksService LinksService = new ChartLinksService();
-        private readonly List<ChartEditorControllerBase> _activeEditors = new List<ChartEditorControllerBase>();
+        private readonly List<(ChartEditorControllerBase Editor, ExtendedWorkbook Workbook)> _activeEditors = new List<(ChartEditorControllerBase, ExtendedWorkbook)>();
 
         private ChartShape _editorChart;
         private ChartShape _selectedCustomChart;
@@ -205,7 +205,7 @@ namespace ExcelAddIn1.Controller
 
                 // The editor is tracked before opening, so a workbook close can still find and
                 // close it.
-                _activeEditors.Add(newEditor);
+                _activeEditors.Add((newEditor, _application.ActiveWorkbook));
                 newEditor.Open();
 
                 Logger.LogEvent("Открыт редактор диаграмм", true, true, "", "");
@@ -219,7 +219,7 @@ namespace ExcelAddIn1.Controller
         //Обработка закрытия редактора
         private void OnEditorClosed(ChartEditorControllerBase editor)
         {
-            _activeEditors.Remove(editor);
+            _activeEditors.RemoveAll(x => x.Editor == editor);
             // Clearing the edited chart means the next interactive paste with no edited chart adds
             // a new shape instead of overwriting the one just closed.
             _editorChart = null;
@@ -229,14 +229,15 @@ namespace ExcelAddIn1.Controller
         {
             try
             {
-                // Closes editors from the end of the list, so indices stay valid if a close
-                // removes its editor through OnEditorClosed during the loop.
+                // Closes this workbook's editors from the end of the list, so indices stay valid if
+                // a close removes its editor through OnEditorClosed during the loop.
                 for (var i = _activeEditors.Count - 1; i >= 0; i--)
                 {
-                    _activeEditors[i].Close();
+                    if (_activeEditors[i].Workbook == workbook) _activeEditors[i].Editor.Close();
                 }
 
-                LinksService?.ClearLinks();
+                // The saved links are those of the edited chart; another workbook's stay.
+                if (_editorChart == null || _editorChart.Workbook == workbook) LinksService?.ClearLinks();
                 ChartEditorControllerFabric.DisposeBackgroundEditor(workbook.Guid);
             }
             catch (Exception ex)
