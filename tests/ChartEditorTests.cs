@@ -252,7 +252,7 @@ namespace Tests
 
             // An uninstall entry of the add-in without its folder leaves the editor files beside the assembly.
             const string uninstall = "Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{51C770E5-567F-418A-866E-4068819B3633}";
-            Func<int> failures = () => new System.Diagnostics.EventLog("Application").Entries.Cast<System.Diagnostics.EventLogEntry>().Count(e => e.Message.Contains("Не удалось скопировать файлы редактора"));
+            Func<int> failures = () => !System.Diagnostics.EventLog.Exists("Application") ? 0 : new System.Diagnostics.EventLog("Application").Entries.Cast<System.Diagnostics.EventLogEntry>().Count(e => e.Message.Contains("Не удалось скопировать файлы редактора"));
             var failed = failures();
             Microsoft.Win32.Registry.LocalMachine.CreateSubKey(uninstall).Dispose();
             try
