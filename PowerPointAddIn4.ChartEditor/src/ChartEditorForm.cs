@@ -120,7 +120,7 @@ namespace PowerPointAddIn4.ChartEditor
             SliderEventLog.Logger.LogEvent("Chart editor loaded successfully", true,false, "", "hidden: " + IsHidden);
         }
 
-        private void OnProcessFailed(object ender, CoreWebView2ProcessFailedEventArgs e) {
+        private void OnProcessFailed(object sender, CoreWebView2ProcessFailedEventArgs e) {
             SliderEventLog.Logger.LogEvent("Webview process failed",false, false, JsonConvert.SerializeObject(e), "hidden: " + IsHidden);
             webView.CoreWebView2.Reload();
             WebViewReloaded?.Invoke(webView.CoreWebView2);

@@ -81,11 +81,11 @@ namespace PowerPointAddIn4.ChartEditor.Controllers
         public void CheckLinkChange(string chartData, Action<string> callback)
         {
             var msg = new BrowserMessage("checkLinkChange", chartData);
-            CommunicationService.SendMessage(msg, (msg, success) =>
+            CommunicationService.SendMessage(msg, (response, success) =>
             {
                 if (success)
                 {
-                    callback.Invoke(msg.Data);
+                    callback.Invoke(response.Data);
                 }
                 else
                 {

@@ -93,10 +93,10 @@ namespace PowerPointAddIn4.ChartEditor.Service
         
         private void OnMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs ev)
         {
-            string args = ev.TryGetWebMessageAsString();
-            if (string.IsNullOrWhiteSpace(args)) return;
+            string rawMessage = ev.TryGetWebMessageAsString();
+            if (string.IsNullOrWhiteSpace(rawMessage)) return;
             
-            var message = JsonConvert.DeserializeObject<BrowserMessage>(args);
+            var message = JsonConvert.DeserializeObject<BrowserMessage>(rawMessage);
 
             // A ping also counts as the load signal when "loaded" was never seen.
             if (message.Type == "loaded" || (message.Type == "ping" && !_isEditorLoaded))

@@ -128,7 +128,7 @@ namespace Slider.Common.Services
 
 		private void RaiseChanged()
 		{
-			var array = new HashSet<TParent>();
+			var changedParents = new HashSet<TParent>();
 			lock (_lock)
 			{
 				foreach (var name in _changed)
@@ -137,12 +137,12 @@ namespace Slider.Common.Services
 					if (!_files.TryGetValue(name, out var parents)) continue;
 					foreach (var parent in parents)
 					{
-						array.Add(parent);
+						changedParents.Add(parent);
 					}
 				}
 				_changed.Clear();
 			}
-			Changed?.Invoke(array);
+			Changed?.Invoke(changedParents);
 		}
 	}
 }

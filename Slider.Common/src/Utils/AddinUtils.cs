@@ -8,13 +8,13 @@ namespace Slider.Common.Utils
 
         public static dynamic GetAddinAutomationService(COMAddIns addins, AddinType type)
         {
-            var mEnum = type.ToString();
+            var typeName = type.ToString();
             dynamic addinInterface = null;
             foreach (COMAddIn addin in addins)
                 try
                 {
                     var progId = addin.ProgId;
-                    if (progId.StartsWith(AddinNamePrefix) && progId.EndsWith(mEnum))
+                    if (progId.StartsWith(AddinNamePrefix) && progId.EndsWith(typeName))
                         addinInterface = addin.Object;
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(addin);
                     if (addinInterface != null) break;
