@@ -76,8 +76,7 @@ namespace PowerPointAddIn4.ChartEditor
         }
         private async Task InitializeCoreWebView2Async() {
             try {
-                var env = await CreateEnvironment();
-                await webView.EnsureCoreWebView2Async(env);
+                await webView.EnsureCoreWebView2Async(await CreateEnvironment());
             }
             catch (Exception e) {
                 var label = new Label {
@@ -98,8 +97,7 @@ namespace PowerPointAddIn4.ChartEditor
         private async Task<CoreWebView2Environment> CreateEnvironment() {
             var userData = Path.GetTempPath();
             var options = new CoreWebView2EnvironmentOptions("--disable-web-security");
-            var webviewEnv = await CoreWebView2Environment.CreateAsync(null, userData, options);
-            return webviewEnv;
+            return await CoreWebView2Environment.CreateAsync(null, userData, options);
         }
 
         private void ConfigureBrowser() {
@@ -129,8 +127,7 @@ namespace PowerPointAddIn4.ChartEditor
         private void ChartEditorForm_FormClosing(object sender, FormClosingEventArgs e) {
             if (NoWebViewOnPC || IsHidden) return;
             try {
-                var closingMessage = new BrowserMessage("closingWindow", "");
-                SendMessageToBrowser(JsonConvert.SerializeObject(closingMessage));
+                SendMessageToBrowser(JsonConvert.SerializeObject(new BrowserMessage("closingWindow", "")));
                 e.Cancel = !NowClose;
             } catch (Exception ex) {
                 SliderEventLog.Logger.LogError(ex);

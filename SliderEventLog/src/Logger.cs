@@ -75,8 +75,7 @@ namespace SliderEventLog
         {
             try
             {
-                EventInstance instance = new EventInstance(0, 0, eventType);
-                EventLog.WriteEvent(LogName, instance, log);
+                EventLog.WriteEvent(LogName, new EventInstance(0, 0, eventType), log);
             }
             catch
             {

@@ -330,8 +330,7 @@ namespace ExcelAddIn1.Controller
                 if (!data.IsMainChart && !string.IsNullOrWhiteSpace(data.Align))
                 {
                     var parentShape = _editorChart.Shape;
-                    var parentShapeRect = new System.Drawing.RectangleF(parentShape.Left, parentShape.Top, parentShape.Width, parentShape.Height);
-                    data.ParentRect = parentShapeRect;
+                    data.ParentRect = new System.Drawing.RectangleF(parentShape.Left, parentShape.Top, parentShape.Width, parentShape.Height);
                 }
 
                 chart = workbook.ChartsService.Create(activeSheet, data);

@@ -62,8 +62,7 @@ namespace PowerPointAddIn4.ChartEditor.Controllers
                 {
                     if (success)
                     {
-                        var chartData = JsonConvert.DeserializeObject<OfficeChartData>(response.Data);
-                        callback.Invoke(chartData);
+                        callback.Invoke(JsonConvert.DeserializeObject<OfficeChartData>(response.Data));
                     }
                     else
                     {

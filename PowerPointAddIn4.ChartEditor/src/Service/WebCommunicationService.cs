@@ -42,8 +42,7 @@ namespace PowerPointAddIn4.ChartEditor.Service
 
         public void SendMessage(string type, string data, string id = null)
         {
-            var request = new BrowserMessage(type, data, id);
-            SendMessage(request);
+            SendMessage(new BrowserMessage(type, data, id));
         }
         
         public void SendMessage(BrowserMessage message, EditorActionCallback callback)
@@ -86,8 +85,7 @@ namespace PowerPointAddIn4.ChartEditor.Service
             _isEditorLoaded = true;
             while (_messagesQueue.Count > 0)
             {
-                var message = _messagesQueue.Dequeue();
-                Internal_SendToBrowser(message);
+                Internal_SendToBrowser(_messagesQueue.Dequeue());
             }
         }
         

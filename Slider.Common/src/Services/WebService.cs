@@ -18,12 +18,10 @@ namespace Slider.Common.Services
 			}
 			var httpWebResponse = webRequest.GetResponse();
 
-			string answer = "";
 			using (var srData = new StreamReader(httpWebResponse.GetResponseStream()))
 			{
-				answer = srData.ReadToEnd();
+				return srData.ReadToEnd();
 			}
-			return answer;
 		}
 	}
 }
